@@ -49,7 +49,8 @@ internal sealed class OriginPolicy
         // Control characters and backslashes are rejected before parsing, so a string that would
         // parse differently after normalisation is refused.
         if (string.IsNullOrWhiteSpace(value) || value.Any(c => char.IsControl(c) || c == '\\')) return false;
-        // Any user-info part makes the address untrusted, even when the host matches.
-        return Uri.TryCreate(value, UriKind.Absolute, out uri) && uri.UserInfo.Length == 0;
+        // Any user-info part makes the address untrusted, even when the host matches; a mailto
+        // address's mailbox is its user-info part, so there it is allowed.
+        return Uri.TryCreate(value, UriKind.Absolute, out uri) && (uri.UserInfo.Length == 0 || uri.Scheme == Uri.UriSchemeMailto);
     }
 }

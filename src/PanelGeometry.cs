@@ -11,7 +11,7 @@ internal static class PanelGeometry
         var width = (int)Math.Round(420 * scale);
         width = Math.Min(width, Math.Max(160, work.Width - (int)(36 * scale)));
         // Progress is clamped, so 0.5 at width 420 shows 210 pixels from the right edge.
-        var visible = (int)Math.Round(width * Math.Clamp(progress, 0, 1));
+        var visible = (int)Math.Round(width * Math.Min(Math.Max(progress, 0), 1));
         return new Rectangle(work.Right - visible, work.Top, width, work.Height);
     }
 

@@ -14,7 +14,7 @@ internal static class Program
         ApplicationConfiguration.Initialize();
         // Names are scoped by user SID so separate users on one machine each get their own
         // instance.
-        var userSid = WindowsIdentity.GetCurrent().User?.Value ?? Environment.UserName;
+        var userSid = (Environment.OSVersion.Platform == PlatformID.Win32NT ? WindowsIdentity.GetCurrent().User?.Value : null) ?? Environment.UserName;
         // The show event is created before the mutex check so a second launch can signal the
         // running one.
         using var show = new EventWaitHandle(false, EventResetMode.AutoReset, $@"Local\Garririo.Show.{userSid}");

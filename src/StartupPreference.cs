@@ -18,7 +18,7 @@ internal static class StartupPreference
         {
             using var run = Registry.CurrentUser.CreateSubKey(Key)!;
             if (value)
-                run.SetValue("GarririoDesktop", $"\"{Environment.ProcessPath}\" --collapsed");
+                run.SetValue("GarririoDesktop", $"\"{Application.ExecutablePath}\" --collapsed");
             else
                 run.DeleteValue("GarririoDesktop", false);
         }
