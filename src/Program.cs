@@ -1,7 +1,6 @@
 using System.IO;
 using System.Text.Json;
 using System.Threading;
-using Microsoft.Win32;
 using System.Security.Principal;
 
 namespace Garririo.Windows;

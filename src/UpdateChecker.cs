@@ -8,7 +8,7 @@ namespace Garririo.Windows;
 /// <summary>Explicit, user-initiated update checks; no background installers or auto-downloads.</summary>
 internal sealed class UpdateChecker : IDisposable
 {
-    private OriginPolicy policy;
+    private readonly OriginPolicy policy;
     private readonly HttpClient client;
     private bool checking;
     private bool disposed;
